@@ -2,6 +2,7 @@ namespace Prirarix
 {
     using System;
     using System.Collections.Generic;
+    using System.Configuration;
     using System.IO;
     using System.Net;
     using System.Threading.Tasks;
@@ -66,7 +67,7 @@ namespace Prirarix
                                 mainWindow.SetIcon(true, "Sistemas correctos");
 
                             string html = string.Empty;
-                            HttpWebRequest request = (HttpWebRequest)WebRequest.Create("https://api.everhour.com/timers/current");
+                            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(ConfigurationManager.AppSettings["everhour_url"] + "/timers/current");
 
                             request.Headers.Add("X-Api-Key", MainWindow.config.api_key);
 
@@ -252,7 +253,7 @@ namespace Prirarix
                 var today = DateTime.Now.ToString("yyyy-MM-dd");
 
                 // from, to and date are all today, so only today's records come back.
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create("https://api.everhour.com/users/"+ everhour_userId +"/time" + "?from=" + today + "&to=" + today + "&date=" + today);
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(ConfigurationManager.AppSettings["everhour_url"] + "/users/"+ everhour_userId +"/time" + "?from=" + today + "&to=" + today + "&date=" + today);
 
                 request.Headers.Add("X-Api-Key", MainWindow.config.api_key);
 
@@ -349,7 +350,7 @@ namespace Prirarix
                 mainWindow.ShowLoading(true);
                 Utils.WriteLine("Renaudando el temporizador", LogType.log);
                 string html = string.Empty;
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create("https://api.everhour.com/timers");
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(ConfigurationManager.AppSettings["everhour_url"] + "/timers");
 
                 request.Headers.Add("X-Api-Key", MainWindow.config.api_key);
 
@@ -397,7 +398,7 @@ namespace Prirarix
                 mainWindow.ShowLoading(true);
                 Utils.WriteLine("Deteniendo el temporizador", LogType.log);
                 string html = string.Empty;
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create("https://api.everhour.com/timers/current");
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(ConfigurationManager.AppSettings["everhour_url"] + "/timers/current");
 
                 request.Method = "DELETE";
                 request.Headers.Add("X-Api-Key", MainWindow.config.api_key);
@@ -428,7 +429,7 @@ namespace Prirarix
             {
                 Utils.WriteLine("Obteniendo el perfil del usuario", LogType.log);
                 string html = string.Empty;
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create("https://api.everhour.com/users/me");
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(ConfigurationManager.AppSettings["everhour_url"] + "/users/me");
 
                 request.Headers.Add("X-Api-Key", MainWindow.config.api_key);
 
@@ -468,7 +469,7 @@ namespace Prirarix
                 Utils.WriteLine("Obteniendo los proyectos disponibles", LogType.log);
 
                 string html = string.Empty;
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create("https://api.everhour.com/projects");
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(ConfigurationManager.AppSettings["everhour_url"] + "/projects");
 
                 request.Headers.Add("X-Api-Key", MainWindow.config.api_key);
 
@@ -505,7 +506,7 @@ namespace Prirarix
                 Utils.WriteLine("Obteniendo las tareas del proyecto " + project.name, LogType.log);
 
                 string html = string.Empty;
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create("https://api.everhour.com/projects/" + project.id + "/tasks");
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(ConfigurationManager.AppSettings["everhour_url"] + "/projects/" + project.id + "/tasks");
 
                 request.Headers.Add("X-Api-Key", MainWindow.config.api_key);
 

@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using Syroot.Windows.IO;
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Drawing;
@@ -94,7 +95,6 @@ namespace Prirarix
             dayDatas.Add(DateTime.Today, new Classes.DayData());
 
             TopMost = true;
-            ShowInTaskbar = false;
             SetStatus("Conectando, ¡espera!");
 
             LoadConfig();
@@ -133,7 +133,7 @@ namespace Prirarix
         {
             Utils.WriteLine("Cargando configuracion", LogType.log);
             // Buscar el archivo de configuracion e instanciar el objeto 
-            string path = Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf(("\\")));
+            string path = Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf(Path.DirectorySeparatorChar));
 
             // Intenta abrir el archivo para cargar la configuracion
             if (File.Exists(path + "/config.json")) config = JsonConvert.DeserializeObject<Config>(File.ReadAllText(path + "/config.json"));
@@ -156,7 +156,7 @@ namespace Prirarix
             var json = JsonConvert.SerializeObject(config);
 
             // Guardar el fichero de configuracion
-            string path = Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf(("\\")));
+            string path = Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf(Path.DirectorySeparatorChar));
             File.WriteAllText(path + "/config.json", json);
         }
 
@@ -169,7 +169,7 @@ namespace Prirarix
         // Load tasks
         public void LoadRecentTasks()
         {
-            string path = Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf(("\\")));
+            string path = Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf(Path.DirectorySeparatorChar));
 
             try
             {
@@ -188,7 +188,7 @@ namespace Prirarix
         // Save tasks
         public void SaveRecentTasks()
         {
-            string path = Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf(("\\")));
+            string path = Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf(Path.DirectorySeparatorChar));
 
             try
             {
@@ -205,7 +205,7 @@ namespace Prirarix
         // Limpiar tareas recientes
         public void ClearRecentTasks()
         {
-            string path = Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf(("\\")));
+            string path = Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf(Path.DirectorySeparatorChar));
             if (File.Exists(path + "/recentTasks.bin")) File.Delete(path + "/recentTasks.bin");
 
             recentTasks.taskList.Clear();
@@ -381,14 +381,14 @@ namespace Prirarix
             {
                 try
                 {
-                    string path = Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf(("\\")));
+                    string path = Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf(Path.DirectorySeparatorChar));
                     string downloadsFolder = new KnownFolder(KnownFolderType.Downloads).Path;
                     if (File.Exists(downloadsFolder + "/Prirarix_Update.msi")) File.Delete(downloadsFolder + "/Prirarix_Update.msi");
 
                     // Download
                     using (WebClient download = new WebClient())
                     {
-                        download.DownloadFile("http://downloads.example/version.txt", path + "/version.txt");
+                        download.DownloadFile(ConfigurationManager.AppSettings["downloads_url"] + "/version.txt", path + "/version.txt");
                     }
 
                     if (File.Exists(path + "/version.txt"))
@@ -426,14 +426,14 @@ namespace Prirarix
         public void UpdateApp()
         {
             // Borrar el update si existe previamente
-            string path = Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf(("\\")));
+            string path = Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf(Path.DirectorySeparatorChar));
             string downloadsFolder = new KnownFolder(KnownFolderType.Downloads).Path;
             if (File.Exists(downloadsFolder + "/Prirarix_Update.msi")) File.Delete(downloadsFolder + "/Prirarix_Update.msi");
 
             // Download
             using (WebClient download = new WebClient())
             {
-                download.DownloadFile("http://downloads.example/Prirarix_Update.msi", downloadsFolder + "/Prirarix_Update.msi");
+                download.DownloadFile(ConfigurationManager.AppSettings["downloads_url"] + "/Prirarix_Update.msi", downloadsFolder + "/Prirarix_Update.msi");
             }
 
             Process.Start(downloadsFolder + "/Prirarix_Update.msi");
@@ -444,7 +444,7 @@ namespace Prirarix
         // Descargar librerias de Prirarix si no existen
         public void DownloadDLLS()
         {
-            string path = Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf(("\\")));
+            string path = Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf(Path.DirectorySeparatorChar));
 
             if (File.Exists(path + "/updater.exe")) File.Delete(path + "/updater.exe");
             if (!File.Exists(path + "/updater.exe"))
@@ -452,7 +452,7 @@ namespace Prirarix
                 // Download
                 using (WebClient download = new WebClient())
                 {
-                    download.DownloadFile("http://downloads.example/updater.exe", path + "/updater.exe");
+                    download.DownloadFile(ConfigurationManager.AppSettings["downloads_url"] + "/updater.exe", path + "/updater.exe");
                 }
             }
 
@@ -461,7 +461,7 @@ namespace Prirarix
                 // Download
                 using (WebClient download = new WebClient())
                 {
-                    download.DownloadFile("http://downloads.example/LiveCharts.WinForms.dll", path + "/LiveCharts.WinForms.dll");
+                    download.DownloadFile(ConfigurationManager.AppSettings["downloads_url"] + "/LiveCharts.WinForms.dll", path + "/LiveCharts.WinForms.dll");
                 }
             }
 
@@ -470,7 +470,7 @@ namespace Prirarix
                 // Download
                 using (WebClient download = new WebClient())
                 {
-                    download.DownloadFile("http://downloads.example/LiveCharts.dll", path + "/LiveCharts.dll");
+                    download.DownloadFile(ConfigurationManager.AppSettings["downloads_url"] + "/LiveCharts.dll", path + "/LiveCharts.dll");
                 }
             }
 
@@ -479,7 +479,7 @@ namespace Prirarix
                 // Download
                 using (WebClient download = new WebClient())
                 {
-                    download.DownloadFile("http://downloads.example/LiveCharts.Wpf.dll", path + "/LiveCharts.Wpf.dll");
+                    download.DownloadFile(ConfigurationManager.AppSettings["downloads_url"] + "/LiveCharts.Wpf.dll", path + "/LiveCharts.Wpf.dll");
                 }
             }
 
@@ -488,7 +488,7 @@ namespace Prirarix
                 // Download
                 using (WebClient download = new WebClient())
                 {
-                    download.DownloadFile("http://downloads.example/MySql.Data.dll", path + "/MySql.Data.dll");
+                    download.DownloadFile(ConfigurationManager.AppSettings["downloads_url"] + "/MySql.Data.dll", path + "/MySql.Data.dll");
                 }
             }
 
@@ -497,7 +497,7 @@ namespace Prirarix
                 // Download
                 using (WebClient download = new WebClient())
                 {
-                    download.DownloadFile("http://downloads.example/Syroot.KnownFolders.dll", path + "/Syroot.KnownFolders.dll");
+                    download.DownloadFile(ConfigurationManager.AppSettings["downloads_url"] + "/Syroot.KnownFolders.dll", path + "/Syroot.KnownFolders.dll");
                 }
             }
         }
@@ -914,6 +914,7 @@ namespace Prirarix
             this.FormBorderStyle = FormBorderStyle.None;
             this.MaximumSize = new Size(344, 32);
             this.Name = "MainWindow";
+            this.ShowInTaskbar = false;
             this.StartPosition = FormStartPosition.Manual;
             this.Text = "Prirarix";
             this.Load += new EventHandler(this.MainWindow_LoadAsync);

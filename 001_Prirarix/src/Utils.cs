@@ -53,8 +53,8 @@ namespace Prirarix
 
             //Определяем файл лога
             string workingDir = System.Windows.Forms.Application.ExecutablePath;
-            // Cutting at the last backslash leaves the program's folder.
-            int cutPos = workingDir.LastIndexOf("\\");
+            // Cutting at the last directory separator leaves the program's folder.
+            int cutPos = workingDir.LastIndexOf(Path.DirectorySeparatorChar);
             workingDir = workingDir.Substring(0, cutPos);
 
             // Ensures ReadAllLines has a file on the first write.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -28,7 +29,7 @@ namespace Prirarix.Classes
 
 			try
 			{
-				HttpWebRequest request = (HttpWebRequest)WebRequest.Create("https://desktime.com/api/v2/json/employee/apps?apiKey=" + Config.self.api_key_desktime + "&date=" + date.ToString("yyyy-MM-dd"));
+				HttpWebRequest request = (HttpWebRequest)WebRequest.Create(ConfigurationManager.AppSettings["desktime_url"] + "/api/v2/json/employee/apps?apiKey=" + Config.self.api_key_desktime + "&date=" + date.ToString("yyyy-MM-dd"));
 				request.Method = "GET";
 				request.ContentType = "application/json";
 

@@ -1,0 +1,6 @@
+namespace Prirarix.Classes
+{
+    public class Schedule
+    {
+    }
+}

@@ -46,7 +46,11 @@ namespace Prirarix.Tests
 
         public void Menu(params string[] textos) => sesion.Menu(textos);
 
-        public void Dispose() => AppDomain.Unload(dominio);
+        public void Dispose()
+        {
+            sesion.Cerrar();
+            AppDomain.Unload(dominio);
+        }
 
         public static void Esperar(Func<bool> condicion, int segundos = 40)
         {
@@ -110,6 +114,13 @@ namespace Prirarix.Tests
         }
 
         public bool Terminado(int milisegundos) => hilo.Join(milisegundos);
+
+        // Cierra la ventana para que no quede en la pantalla al descargar el dominio
+        public void Cerrar()
+        {
+            if (hilo.IsAlive) MainWindow.selfReference.BeginInvoke((Action)(() => Application.ExitThread()));
+            hilo.Join(10000);
+        }
 
         public R En<R>(Func<R> funcion) => (R)MainWindow.selfReference.Invoke(funcion);
 

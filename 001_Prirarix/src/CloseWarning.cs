@@ -64,7 +64,7 @@ namespace Prirarix
             this.yesButton.Location = new Point(152, 60);
             this.yesButton.Name = "yesButton";
             this.yesButton.Size = new Size(75, 25);
-            this.yesButton.TabIndex = 1;
+            this.yesButton.TabIndex = 2;
             this.yesButton.Text = "Sí";
             this.yesButton.Click += new EventHandler(this.YesButton_Click);
             // 
@@ -73,7 +73,7 @@ namespace Prirarix
             this.noButton.Location = new Point(233, 60);
             this.noButton.Name = "noButton";
             this.noButton.Size = new Size(75, 25);
-            this.noButton.TabIndex = 2;
+            this.noButton.TabIndex = 1;
             this.noButton.Text = "No";
             this.noButton.Click += new EventHandler(this.NoButton_Click);
             // 

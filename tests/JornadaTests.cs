@@ -13,13 +13,13 @@ namespace Prirarix.Tests
         [Fact]
         public void TotalDeHoyYJornada()
         {
-            Programa.Sql("DELETE FROM workday WHERE desktimeId = 203");
+            Programa.Sql("DELETE FROM workday WHERE desktimeId = @p0", 203);
             Programa.Everhour("DELETE", "/timers/current", "everhour-eva");
             using (var programa = new Programa(new Config { api_key = "everhour-eva", api_key_desktime = "desktime-eva", idleTime = "0" }))
             {
                 Programa.Esperar(() => programa.En(() => MainWindow.selfReference.dayDatas[DateTime.Today].todayDuration) == "(2h 5m)");
-                Programa.Esperar(() => 7500.Equals(Programa.Sql("SELECT realEverhourTime FROM workday WHERE day = @p0 AND desktimeId = 203", DateTime.Today)));
-                Programa.Esperar(() => 10800.Equals(Programa.Sql("SELECT atWorkTime FROM workday WHERE day = @p0 AND desktimeId = 203", DateTime.Today)));
+                Programa.Esperar(() => 7500.Equals(Programa.Sql("SELECT realEverhourTime FROM workday WHERE day = @p0 AND desktimeId = @p1", DateTime.Today, 203)));
+                Programa.Esperar(() => 10800.Equals(Programa.Sql("SELECT atWorkTime FROM workday WHERE day = @p0 AND desktimeId = @p1", DateTime.Today, 203)));
             }
         }
 
@@ -28,13 +28,13 @@ namespace Prirarix.Tests
         public void RefrescaLaJornadaAnterior()
         {
             DateTime anterior = DateTime.Today.AddDays(DateTime.Today.DayOfWeek == DayOfWeek.Monday ? -3 : -1);
-            Programa.Sql("DELETE FROM workday WHERE desktimeId = 202");
-            Programa.Sql("INSERT INTO workday (day, desktimeId, realEverhourTime) VALUES (@p0, 202, 4321)", anterior);
+            Programa.Sql("DELETE FROM workday WHERE desktimeId = @p0", 202);
+            Programa.Sql("INSERT INTO workday (day, desktimeId, realEverhourTime) VALUES (@p0, @p1, @p2)", anterior, 202, 4321);
 
             using (var programa = new Programa(new Config { api_key = "everhour-luis", api_key_desktime = "desktime-luis", idleTime = "0" }))
             {
-                Programa.Esperar(() => 7200.Equals(Programa.Sql("SELECT atWorkTime FROM workday WHERE day = @p0 AND desktimeId = 202", anterior)), 60);
-                Assert.Equal(4321, Programa.Sql("SELECT realEverhourTime FROM workday WHERE day = @p0 AND desktimeId = 202", anterior));
+                Programa.Esperar(() => 7200.Equals(Programa.Sql("SELECT atWorkTime FROM workday WHERE day = @p0 AND desktimeId = @p1", anterior, 202)), 60);
+                Assert.Equal(4321, Programa.Sql("SELECT realEverhourTime FROM workday WHERE day = @p0 AND desktimeId = @p1", anterior, 202));
             }
         }
 

@@ -51,7 +51,7 @@ namespace Prirarix.Classes
 
                 MySqlCommand command = new MySqlCommand("INSERT INTO workday (day, desktimeId, everhourId, userName, email, " + columns + ") " +
                     "VALUES (@day, @desktimeId, @everhourId, @userName, @email, @startTime, @endTime, @atWorkTime, @desktimeTime, @realDesktimeTime, @realEverhourTime, @lunchTime, @pinchoTime, @totalOffline, @requiredDailyTime) " +
-                    "ON DUPLICATE KEY UPDATE everhourId = @everhourId, userName = @userName, email = @email, startTime = @startTime, endTime = @endTime, atWorkTime = @atWorkTime, desktimeTime = @desktimeTime, " +
+                    "ON DUPLICATE KEY UPDATE id = LAST_INSERT_ID(id), everhourId = @everhourId, userName = @userName, email = @email, startTime = @startTime, endTime = @endTime, atWorkTime = @atWorkTime, desktimeTime = @desktimeTime, " +
                     "realDesktimeTime = @realDesktimeTime, realEverhourTime = @realEverhourTime, lunchTime = @lunchTime, pinchoTime = @pinchoTime, totalOffline = @totalOffline, requiredDailyTime = @requiredDailyTime", connection);
 
                 command.Parameters.AddWithValue("@day", date.Date);
@@ -71,10 +71,8 @@ namespace Prirarix.Classes
                 command.Parameters.AddWithValue("@requiredDailyTime", data.requiredDailyTime);
                 await command.ExecuteNonQueryAsync();
 
-                command = new MySqlCommand("SELECT id FROM workday WHERE day = @day AND desktimeId = @desktimeId", connection);
-                command.Parameters.AddWithValue("@day", date.Date);
-                command.Parameters.AddWithValue("@desktimeId", Desktime_API.desktimeId);
-                data.idWorkday = (await command.ExecuteScalarAsync()).ToString();
+                // LAST_INSERT_ID(id) deja el id de la fila tambien cuando ya existia
+                data.idWorkday = command.LastInsertedId.ToString();
             }
         }
 

@@ -29,7 +29,7 @@ namespace Prirarix.Tests
             Programa.Everhour("POST", "/timers", "everhour-ana", "{\"task\": \"ev:11\"}");
             using (var programa = new Programa(Ana()))
             {
-                Programa.Esperar(() => programa.En(() => Sesion.Menu(new[] { "Detener temporizador" }, 1).Enabled));
+                Programa.Esperar(() => programa.En(() => Sesion.ElementoDeMenu("Detener temporizador").Enabled));
                 programa.Menu("Detener temporizador");
 
                 Assert.Null(Programa.TareaEnMarcha("everhour-ana"));
@@ -45,7 +45,7 @@ namespace Prirarix.Tests
             Programa.Everhour("POST", "/timers", "everhour-ana", "{\"task\": \"ev:21\"}");
             using (var programa = new Programa(Ana()))
             {
-                Programa.Esperar(() => programa.En(() => Sesion.Menu(new[] { "Reanudar temporizador" }, 1).Enabled));
+                Programa.Esperar(() => programa.En(() => Sesion.ElementoDeMenu("Reanudar temporizador").Enabled));
                 programa.Menu("Detener temporizador");
                 Programa.Esperar(() => programa.Texto("taskName") == "Sin tarea");
 

@@ -126,8 +126,7 @@ namespace Prirarix.Tests
 
         private void En(Action accion) => MainWindow.selfReference.Invoke(accion);
 
-        // Pulsa un elemento del menu de la barra; con dos textos, uno de su submenu
-        public void Menu(params string[] textos) => En(() => Menu(textos, textos.Length).PerformClick());
+        public void Menu(params string[] textos) => En(() => ElementoDeMenu(textos).PerformClick());
 
         public string Texto(string formulario, string control) => En(() => Control(formulario, control).Text);
 
@@ -140,7 +139,7 @@ namespace Prirarix.Tests
         // Textos de los elementos de una lista o de un submenu de la barra, separados por "|"
         public string Elementos(string formulario, string control) => En(() =>
         {
-            IList elementos = formulario == null ? (IList)Menu(new[] { control }, 1).DropDownItems
+            IList elementos = formulario == null ? (IList)ElementoDeMenu(control).DropDownItems
                 : Control(formulario, control) is ComboBox combo ? (IList)combo.Items : ((ListBox)Control(formulario, control)).Items;
             return string.Join("|", elementos.Cast<object>().Select(e => e is ToolStripItem item ? item.Text : e.ToString()));
         });
@@ -151,11 +150,13 @@ namespace Prirarix.Tests
 
         public bool Abierto(string formulario) => En(() => Application.OpenForms[formulario] != null);
 
-        public static ToolStripMenuItem Menu(string[] textos, int nivel)
+        // Elemento del menu de la barra; con dos textos, uno de su submenu
+        public static ToolStripMenuItem ElementoDeMenu(params string[] textos)
         {
-            ToolStripItemCollection items = MainWindow.selfReference.ContextMenuStrip.Items;
-            for (int i = 1; i < nivel; i++) items = items.OfType<ToolStripMenuItem>().First(m => m.Text == textos[i - 1]).DropDownItems;
-            return items.OfType<ToolStripMenuItem>().First(m => m.Text == textos[nivel - 1]);
+            ToolStripMenuItem elemento = null;
+            foreach (string texto in textos)
+                elemento = (elemento?.DropDownItems ?? MainWindow.selfReference.ContextMenuStrip.Items).OfType<ToolStripMenuItem>().First(m => m.Text == texto);
+            return elemento;
         }
 
         private static Control Control(string formulario, string nombre) => Application.OpenForms[formulario].Controls.Find(nombre, true)[0];

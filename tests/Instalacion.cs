@@ -26,6 +26,9 @@ namespace Prirarix.Tests
 
         public void Configurar(Config config) => File.WriteAllText(this["config.json"], JsonConvert.SerializeObject(config));
 
+        // Apunta la copia de App.config a otro servidor de descargas
+        public void Descargas(string direccion) => File.WriteAllText(this["Prirarix.exe.config"], File.ReadAllText(this["Prirarix.exe.config"]).Replace("127.0.0.1:8703", direccion));
+
         public Process Iniciar(string programa = "Prirarix.exe")
         {
             ProcessStartInfo inicio = new ProcessStartInfo("mono", programa) { WorkingDirectory = Ruta, UseShellExecute = false };

@@ -25,6 +25,20 @@ namespace Prirarix.Tests
             }
         }
 
+        // Job 1: sin servidor de descargas la barra arranca igual
+        [Fact]
+        public void ArranqueSinDescargas()
+        {
+            using (var instalacion = new Instalacion())
+            {
+                instalacion.Descargas("127.0.0.1:8709");
+                instalacion.Iniciar();
+
+                Programa.Esperar(() => File.Exists(instalacion["config.json"]), 60);
+                Assert.Equal(0, Instalacion.Ejecutar("xdotool", "search --name ^Prirarix$"));
+            }
+        }
+
         // Job 12: sin actividad durante idleTime minutos se detiene el temporizador y al mover el raton se reanuda
         [Fact]
         public void InactividadDetieneYReanuda()
@@ -41,6 +55,21 @@ namespace Prirarix.Tests
             }
         }
 
+        // Job 12: los minutos de inactividad cambiados en Configurar valen sin reiniciar Prirarix
+        [Fact]
+        public void InactividadConfiguradaSinReiniciar()
+        {
+            Programa.Everhour("POST", "/timers", "everhour-luis", "{\"task\": \"ev:21\"}");
+            using (var programa = new Programa(Luis("0")))
+            {
+                programa.Menu("Configurar");
+                programa.Ui.Escribir("ConfigForm", "idleTimeBox", "1");
+                programa.Ui.Pulsar("ConfigForm", "saveButton");
+
+                Programa.Esperar(() => Programa.TareaEnMarcha("everhour-luis") == null, 150);
+            }
+        }
+
         // Job 14: con otra version en version.txt aparece el icono; al pulsarlo baja el instalador a Descargas y Prirarix termina
         [Fact]
         public void Actualizacion()
@@ -53,7 +82,7 @@ namespace Prirarix.Tests
                 File.WriteAllText(Path.Combine(servidor, "Prirarix_Update.msi"), "instalador");
                 File.Copy(instalacion["updater.exe"], Path.Combine(servidor, "updater.exe"));
                 foreach (string libreria in new[] { "LiveCharts.dll", "LiveCharts.WinForms.dll", "LiveCharts.Wpf.dll" }) File.WriteAllText(instalacion[libreria], "");
-                File.WriteAllText(instalacion["Prirarix.exe.config"], File.ReadAllText(instalacion["Prirarix.exe.config"]).Replace("127.0.0.1:8703", "127.0.0.1:8704"));
+                instalacion.Descargas("127.0.0.1:8704");
                 instalacion.Configurar(Luis("0"));
 
                 Process descargas = Process.Start("python3", "-m http.server 8704 --bind 127.0.0.1 --directory " + servidor);
@@ -86,6 +115,20 @@ namespace Prirarix.Tests
                 Assert.Equal(File.ReadAllBytes(Path.Combine(Instalacion.Compilado, "Prirarix.exe")), File.ReadAllBytes(instalacion["Prirarix.exe"]));
                 Assert.False(File.Exists(instalacion["temp/Prirarix.exe"]));
                 Programa.Esperar(() => File.Exists(instalacion["prirarix.log"]), 60);
+            }
+        }
+
+        // Job 17: sin temp/Prirarix.exe, como tras una descarga fallida, queda la version que habia
+        [Fact]
+        public void ActualizadorSinVersionNueva()
+        {
+            using (var instalacion = new Instalacion())
+            {
+                Directory.CreateDirectory(instalacion["temp"]);
+                instalacion.Configurar(Luis("0"));
+
+                Assert.True(instalacion.Iniciar("updater.exe").WaitForExit(30000));
+                Assert.Equal(File.ReadAllBytes(Path.Combine(Instalacion.Compilado, "Prirarix.exe")), File.ReadAllBytes(instalacion["Prirarix.exe"]));
             }
         }
     }

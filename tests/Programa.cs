@@ -32,7 +32,10 @@ namespace Prirarix.Tests
         public Programa(Config config)
         {
             File.WriteAllText(Path.Combine(Carpeta, "config.json"), JsonConvert.SerializeObject(config));
-            dominio = AppDomain.CreateDomain("Prirarix", null, AppDomain.CurrentDomain.SetupInformation);
+            // Sin copia en la sombra, para que Prirarix.exe cargue libUser32.so de su carpeta
+            AppDomainSetup carpeta = AppDomain.CurrentDomain.SetupInformation;
+            carpeta.ShadowCopyFiles = "false";
+            dominio = AppDomain.CreateDomain("Prirarix", null, carpeta);
             sesion = (Sesion)dominio.CreateInstanceAndUnwrap(typeof(Sesion).Assembly.FullName, typeof(Sesion).FullName);
             sesion.Iniciar();
         }

@@ -365,9 +365,8 @@ namespace Prirarix
                 // Must equal the number of bytes written below, or the request fails.
                 request.ContentLength = data.Length;
 
-                var stream = request.GetRequestStream();
-                stream.Write(data, 0, data.Length);
-                stream.Close();
+                using (var stream = request.GetRequestStream())
+                    stream.Write(data, 0, data.Length);
 
                 using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
                 using (Stream _stream = response.GetResponseStream())

@@ -83,7 +83,8 @@ namespace Prirarix
         {
             InitializeComponent();
             Everhour_API.mainWindow = this;
-            DownloadDLLS();
+            try { DownloadDLLS(); }
+            catch (Exception e) { Utils.WriteLine("No se pudieron descargar las librerias de Prirarix " + e?.ToString(), LogType.warning); }
             selfReference = this;
         }
 
@@ -314,7 +315,8 @@ namespace Prirarix
                         idleMinutes = 5;
                     }
 
-                    while (true)
+                    // Se repite mientras no cambie el tiempo configurado; si cambia, se vuelve a leer
+                    do
                     {
                         if (!string.IsNullOrEmpty(Config.self.api_key))
                         {
@@ -352,7 +354,7 @@ namespace Prirarix
                         }
 
                         await Task.Delay(1000);
-                    }
+                    } while (config.idleTime == idleMinutes.ToString());
                 }
                 catch (Exception e)
                 {

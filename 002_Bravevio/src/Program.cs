@@ -17,8 +17,9 @@ namespace Bravevio
             try
             {
                 Console.WriteLine("Eliminando version antigua");
-                // Paths are relative to the working directory, not the updater's location.
-                if (File.Exists("Prirarix.exe")) { File.Delete("Prirarix.exe"); }
+                // Paths are relative to the working directory, not the updater's location. The old
+                // version is kept when no new one came down to temp.
+                if (File.Exists("Prirarix.exe") && File.Exists("temp/Prirarix.exe")) { File.Delete("Prirarix.exe"); }
                 Thread.Sleep(1000);
                 Console.WriteLine("Copiando nueva version");
                 if (File.Exists("temp/Prirarix.exe")) { File.Copy("temp/Prirarix.exe", "Prirarix.exe", true); }

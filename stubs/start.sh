@@ -20,13 +20,13 @@ if ! mysqladmin ping >/dev/null 2>&1; then
     for i in $(seq 30); do mysqladmin ping >/dev/null 2>&1 && break; sleep 1; done
 fi
 mysql -uroot -e "CREATE DATABASE IF NOT EXISTS prirarix; CREATE USER IF NOT EXISTS 'prirarix'@'localhost' IDENTIFIED BY 'prirarix'; GRANT ALL ON prirarix.* TO 'prirarix'@'localhost';"
-mysql -uroot prirarix < 001_Prirarix/schema.sql
+mysql -uroot prirarix < Prirarix/schema.sql
 
 dotnet build Prirarix.slnx -v q -nologo
-OUT=001_Prirarix/bin/Debug/net48
+OUT=Prirarix/bin/Debug/net48
 gcc -shared -fPIC -o $OUT/libuser32.so stubs/user32.c -lXss -lX11
 cp $OUT/libuser32.so $OUT/libUser32.so
-cp 002_Bravevio/bin/Debug/net48/updater.exe $OUT/MySql.Data.dll $OUT/Syroot.KnownFolders.dll stubs/downloads/
+cp Bravevio/bin/Debug/net48/updater.exe $OUT/MySql.Data.dll $OUT/Syroot.KnownFolders.dll stubs/downloads/
 
 # Sustitutos de Everhour, Desktime y la carpeta de descargas
 for pid in $(cat /tmp/prirarix-stubs.pid 2>/dev/null); do kill $pid 2>/dev/null || true; done

@@ -44,17 +44,17 @@ namespace Prirarix.Classes
 					}
 				}
 
-				JObject joa = JObject.Parse(html);
-				dayData.desktimeTime = int.Parse(joa["desktimeTime"].ToString());
-				dayData.atWorkTime = int.Parse(joa["atWorkTime"].ToString());
-				desktimeId = int.Parse(joa["id"].ToString());
-				userName = joa["name"].ToString();
-				email = joa["email"].ToString();
+				JObject json = JObject.Parse(html);
+				dayData.desktimeTime = int.Parse(json["desktimeTime"].ToString());
+				dayData.atWorkTime = int.Parse(json["atWorkTime"].ToString());
+				desktimeId = int.Parse(json["id"].ToString());
+				userName = json["name"].ToString();
+				email = json["email"].ToString();
 
-				dayData.startTime = joa["arrived"].ToString();
-				dayData.endTime = joa["left"].ToString();
+				dayData.startTime = json["arrived"].ToString();
+				dayData.endTime = json["left"].ToString();
 
-				foreach (var jToken in joa["apps"])
+				foreach (var jToken in json["apps"])
 				{
 					foreach (var section in jToken)
 					{
@@ -90,9 +90,9 @@ namespace Prirarix.Classes
 										}
 									}
 								}
-								catch (System.Exception exss)
+								catch (System.Exception e)
 								{
-									Utils.WriteLine("No se pudo deserializar el json de la App de Desktime: " + exss?.ToString(), LogType.log);
+									Utils.WriteLine("No se pudo deserializar el json de la App de Desktime: " + e?.ToString(), LogType.log);
 								}
 							}
 					}
@@ -103,7 +103,7 @@ namespace Prirarix.Classes
 				dayData.realDesktimeTime = dayData.atWorkTime - dayData.totalOffline;
 				await Task.Delay(500);
 			}
-			catch (System.Exception exss)
+			catch (System.Exception e)
 			{
 				Utils.WriteLine("Exception producida Desktime");
 				if(!dayData.shownAlert)

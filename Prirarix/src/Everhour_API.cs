@@ -83,7 +83,7 @@ namespace Prirarix
                             // Both stay 0 when the field is absent or fails to parse, so the
                             // display falls back to zero seconds.
                             var todayDuration = 0;
-                            var oldDuration = 0;
+                            var currentTaskDuration = 0;
 
                             try
                             {
@@ -92,7 +92,7 @@ namespace Prirarix
                                     JToken jtoken;
 
                                     if (json.TryGetValue("duration", out jtoken))
-                                        oldDuration = int.Parse(json["duration"].ToString());
+                                        currentTaskDuration = int.Parse(json["duration"].ToString());
                                     if (json.TryGetValue("today", out jtoken))
                                         todayDuration = int.Parse(json["today"].ToString());
                                 }
@@ -104,8 +104,8 @@ namespace Prirarix
 
                             // Adds today's logged seconds to the running timer's seconds, e.g.
                             // 3000 + 600 = 3600.
-                            var duration = todayDuration + oldDuration;
-                            data.currentTaskDuration = oldDuration;
+                            var duration = todayDuration + currentTaskDuration;
+                            data.currentTaskDuration = currentTaskDuration;
                             data.duration = duration.ToString();
 
                             // When no timer is running, "task" is missing and this throws a
@@ -113,7 +113,7 @@ namespace Prirarix
                             // without logging it.
                             var myName = json["task"]["name"].ToString();
                             currentAsanaTask.id = json["task"]["id"].ToString();
-                            var tempName = myName;
+                            var fullName = myName;
                             data.currentUserDate = json["userDate"].ToString();
                             currentProjectId = json["task"]["projects"][0].ToString();
 
@@ -125,7 +125,7 @@ namespace Prirarix
                                 myName += "...";
                             }
 
-                            mainWindow.SetTaskName(myName, tempName);
+                            mainWindow.SetTaskName(myName, fullName);
 
                             // Under an hour, minutes are truncated: 1799 s shows "29 min". From an
                             // hour up, minutes are rounded up: 3661 s gives 62 min and shows "1h
@@ -177,9 +177,9 @@ namespace Prirarix
 
                                 // Removing an existing entry first moves a repeated task to the
                                 // end instead of duplicating it.
-                                var taskId = MainWindow.selfReference.recentTasks.taskList.FindIndex(f => f.id == recentAsanaTask.id);
-                                if (taskId != -1)
-                                    MainWindow.selfReference.recentTasks.taskList.RemoveAt(taskId);
+                                var taskIndex = MainWindow.selfReference.recentTasks.taskList.FindIndex(f => f.id == recentAsanaTask.id);
+                                if (taskIndex != -1)
+                                    MainWindow.selfReference.recentTasks.taskList.RemoveAt(taskIndex);
 
                                 // Drops the oldest entry, index 0, so the list stays at maxTasks.
                                 // With 8 entries and maxTasks "8" one is removed and one added. A
@@ -369,8 +369,8 @@ namespace Prirarix
                     stream.Write(data, 0, data.Length);
 
                 using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
-                using (Stream _stream = response.GetResponseStream())
-                using (StreamReader reader = new StreamReader(_stream))
+                using (Stream stream = response.GetResponseStream())
+                using (StreamReader reader = new StreamReader(stream))
                 {
                     html = reader.ReadToEnd();
                 }

@@ -135,7 +135,7 @@ namespace Prirarix
                             else
                             {
                                 var t = Math.Ceiling((double)duration / 60);
-                                var hours = (int)Math.Floor((double)t / 60);
+                                var hours = (int)Math.Floor(t / 60);
                                 var minutes = (int)(t - (hours * 60));
                                 data.duration = hours.ToString() + "h " + minutes.ToString() + "m";
                             }

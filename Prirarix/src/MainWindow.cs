@@ -109,8 +109,7 @@ namespace Prirarix
             Task time = GetIdleTimeAsync();
             Task updatePrevious = UpdatePreviousDayAsync();
 
-            Process currentProcess = Process.GetCurrentProcess();
-            currentProcess.Exited += Process_Exited;
+            Process.GetCurrentProcess().Exited += Process_Exited;
             SystemEvents.SessionEnding += SystemEvents_SessionEnding;
             SystemEvents.SessionSwitch += SystemEvents_SessionSwitch;
 
@@ -544,7 +543,6 @@ namespace Prirarix
         // Click en el icono de configuracion, mostrar las diversas opciones de configuracion
         private void ConfigIcon_MouseDown(object sender, MouseEventArgs e)
         {
-            Point myPoint = PointToScreen(e.Location);
             configStrip.Show(config.x_window_position, config.y_window_position);
         }
 

@@ -10,7 +10,7 @@ namespace Prirarix.Tests
     {
         public static Config Ana() => new Config { api_key = "everhour-ana", api_key_desktime = "desktime-ana", idleTime = "0" };
 
-        // Job 2: la barra muestra la tarea en marcha del sustituto, cortada a 28 caracteres
+        // La barra muestra la tarea en marcha del sustituto, cortada a 28 caracteres
         [Fact]
         public void MuestraLaTareaEnMarcha()
         {
@@ -22,7 +22,7 @@ namespace Prirarix.Tests
             }
         }
 
-        // Job 6: "Detener temporizador" para el temporizador del sustituto y la barra queda sin tarea
+        // "Detener temporizador" para el temporizador del sustituto y la barra queda sin tarea
         [Fact]
         public void DetenerTemporizador()
         {
@@ -38,7 +38,7 @@ namespace Prirarix.Tests
             }
         }
 
-        // Job 5: "Reanudar temporizador" vuelve a arrancar la misma tarea tras detenerla
+        // "Reanudar temporizador" vuelve a arrancar la misma tarea tras detenerla
         [Fact]
         public void ReanudarTemporizador()
         {
@@ -55,7 +55,7 @@ namespace Prirarix.Tests
             }
         }
 
-        // Job 7: las tareas recientes se leen de recentTasks.bin, se quedan en maxTasks y elegir una la arranca
+        // Las tareas recientes se leen de recentTasks.bin, se quedan en maxTasks y elegir una la arranca
         [Fact]
         public void TareasRecientes()
         {
@@ -77,7 +77,7 @@ namespace Prirarix.Tests
             }
         }
 
-        // Job 15: la posicion de la ventana se guarda en config.json al moverla
+        // La posicion de la ventana se guarda en config.json al moverla
         [Fact]
         public void GuardaLaPosicion()
         {

@@ -9,7 +9,7 @@ namespace Prirarix.Tests
 {
     public class FormulariosTests
     {
-        // Job 8: Buscar tarea recorre espacio de trabajo, proyecto y tarea, filtra por nombre y arranca la elegida
+        // Buscar tarea recorre espacio de trabajo, proyecto y tarea, filtra por nombre y arranca la elegida
         [Fact]
         public void BuscarTarea()
         {
@@ -38,7 +38,7 @@ namespace Prirarix.Tests
             }
         }
 
-        // Job 9: Tiempos muestra las cifras de hoy que calcularon los sustitutos
+        // Tiempos muestra las cifras de hoy que calcularon los sustitutos
         [Fact]
         public void Tiempos()
         {
@@ -56,7 +56,7 @@ namespace Prirarix.Tests
             }
         }
 
-        // Job 10: Configurar guarda los campos en config.json, el arranque con Windows en el registro y limpia las recientes
+        // Configurar guarda los campos en config.json, el arranque con Windows en el registro y limpia las recientes
         [Fact]
         public void Configurar()
         {
@@ -90,7 +90,7 @@ namespace Prirarix.Tests
             }
         }
 
-        // Job 11: Cerrar Prirarix pide confirmacion; "No" deja todo como estaba y "Sí" detiene el temporizador y termina
+        // Cerrar Prirarix pide confirmacion; "No" deja todo como estaba y "Sí" detiene el temporizador y termina
         [Fact]
         public void CerrarPrirarix()
         {

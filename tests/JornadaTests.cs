@@ -9,7 +9,7 @@ namespace Prirarix.Tests
 {
     public class JornadaTests
     {
-        // Job 3 y la regla del total de hoy: sin el registro "Pincho" y en la forma "(2h 5m)"; la jornada de hoy en MySQL
+        // El total de hoy: sin el registro "Pincho" y en la forma "(2h 5m)"; la jornada de hoy en MySQL
         [Fact]
         public void TotalDeHoyYJornada()
         {
@@ -23,7 +23,7 @@ namespace Prirarix.Tests
             }
         }
 
-        // Job 4: la jornada anterior (el viernes si hoy es lunes) toma las cifras de Desktime y conserva su tiempo de Everhour
+        // La jornada anterior (el viernes si hoy es lunes) toma las cifras de Desktime y conserva su tiempo de Everhour
         [Fact]
         public void RefrescaLaJornadaAnterior()
         {
@@ -54,7 +54,7 @@ namespace Prirarix.Tests
             Assert.Equal(25800 - 4500, data.realDesktimeTime);
         }
 
-        // Job 16: el log se recorta a sus 50 ultimas lineas al llegar a 1000
+        // El log se recorta a sus 50 ultimas lineas al llegar a 1000
         [Fact]
         public void RecortaElLog()
         {

@@ -9,7 +9,7 @@ namespace Prirarix.Tests
     {
         private static Config Luis(string idleTime) => new Config { api_key = "everhour-luis", api_key_desktime = "desktime-luis", idleTime = idleTime };
 
-        // Job 1: el arranque escribe config.json por defecto, abre la barra y descarga updater.exe y las librerias que faltan
+        // El arranque escribe config.json por defecto, abre la barra y descarga updater.exe y las librerias que faltan
         [Fact]
         public void Arranque()
         {
@@ -25,7 +25,7 @@ namespace Prirarix.Tests
             }
         }
 
-        // Job 1: sin servidor de descargas la barra arranca igual
+        // Sin servidor de descargas la barra arranca igual
         [Fact]
         public void ArranqueSinDescargas()
         {
@@ -39,7 +39,7 @@ namespace Prirarix.Tests
             }
         }
 
-        // Job 12: sin actividad durante idleTime minutos se detiene el temporizador y al mover el raton se reanuda
+        // Sin actividad durante idleTime minutos se detiene el temporizador y al mover el raton se reanuda
         [Fact]
         public void InactividadDetieneYReanuda()
         {
@@ -55,7 +55,7 @@ namespace Prirarix.Tests
             }
         }
 
-        // Job 12: los minutos de inactividad cambiados en Configurar valen sin reiniciar Prirarix
+        // Los minutos de inactividad cambiados en Configurar valen sin reiniciar Prirarix
         [Fact]
         public void InactividadConfiguradaSinReiniciar()
         {
@@ -70,7 +70,7 @@ namespace Prirarix.Tests
             }
         }
 
-        // Job 14: con otra version en version.txt aparece el icono; al pulsarlo baja el instalador a Descargas y Prirarix termina
+        // Con otra version en version.txt aparece el icono; al pulsarlo baja el instalador a Descargas y Prirarix termina
         [Fact]
         public void Actualizacion()
         {
@@ -99,7 +99,7 @@ namespace Prirarix.Tests
             }
         }
 
-        // Job 17: el actualizador cambia Prirarix.exe por temp/Prirarix.exe, borra la copia y arranca Prirarix
+        // El actualizador cambia Prirarix.exe por temp/Prirarix.exe, borra la copia y arranca Prirarix
         [Fact]
         public void Actualizador()
         {
@@ -118,7 +118,7 @@ namespace Prirarix.Tests
             }
         }
 
-        // Job 17: sin temp/Prirarix.exe, como tras una descarga fallida, queda la version que habia
+        // Sin temp/Prirarix.exe, como tras una descarga fallida, queda la version que habia
         [Fact]
         public void ActualizadorSinVersionNueva()
         {
